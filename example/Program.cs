@@ -1,16 +1,23 @@
-// The start: a small host that does the build tool's part for one plug-in task.
+// The start: a small host that does the build tool's part for one plug-in task or Visual Studio extension.
 // Usage: example [-D:name=value ...] <task-name> [attribute=value ...]
+// An extension takes module, module-kind, configuration, intermediate-dir, output-dir, primary-output,
+// project-file and project-output-dir as its pairs.
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using NAnt.Core;
 using NAnt.Core.Attributes;
+using NAnt.Core.Logging;
 using NAnt.Core.Tasks;
+using NAnt.Core.Util;
+using DRASANEX.FrameworkTasks.Model;
+using DRASANEX.Zennevik.Build;
+using DRASANEX.Zennevik.Core;
 
 public static class Host
 {
-	static readonly Assembly[] sPlugins = { typeof(NAnt.GetXdkVersion.GetKettleSDKVersion).Assembly };
+	static readonly Assembly[] sPlugins = { typeof(NAnt.GetXdkVersion.GetKettleSDKVersion).Assembly, typeof(DRASANEX.Zennevik.VsUnix_VGDB_VisualStudioExtension).Assembly };
 
 	public static int Main(string[] args) { return Run(args, Console.Out); }
 
@@ -33,16 +40,33 @@ public static class Host
 		{
 			var type = sPlugins.SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.GetCustomAttribute<TaskNameAttribute>()?.Name == args[i])
 				?? throw new BuildException(String.Format("Unknown task '{0}'.", args[i]));
-			var task = (Task)Activator.CreateInstance(type);
-			task.Project = project;
-			foreach (var property in type.GetProperties())
+			if (Activator.CreateInstance(type) is IMCPPVisualStudioExtension extension)
 			{
-				var attribute = property.GetCustomAttribute<TaskAttributeAttribute>();
-				if (attribute == null) continue;
-				if (values.TryGetValue(attribute.Name, out var value)) property.SetValue(task, value);
-				else if (attribute.Required) throw new BuildException(String.Format("'{0}' is a required attribute of <{1}>.", attribute.Name, args[i]));
+				// As the package's own setup does: the template shipped beside zennevik.dll, unless a -D: names another.
+				project.Properties["__zennevik.UnixVgdbVsExtension.data"] ??= Path.Combine(Path.GetDirectoryName(type.Assembly.Location), "UnixVgdbSettings.cshtml");
+				extension.Module = new DRASANEX.FrameworkTasks.Model.Module
+				{
+					Name = values["module"], Kind = uint.Parse(values["module-kind"]), Configuration = values["configuration"],
+					IntermediateDir = new PathString(values["intermediate-dir"]), OutputDir = new PathString(values["output-dir"]),
+					PrimaryOutputName = values["primary-output"], Package = new Package { Project = project }
+				};
+				extension.Generator = new Generator { Interface = new GeneratorInterface { ProjectFileName = values["project-file"], OutputDir = new PathString(values["project-output-dir"]) } };
+				extension.Log = new Log { Status = output, Warning = output };
+				extension.WriteExtensionTool(null);
 			}
-			task.Execute();
+			else
+			{
+				var task = (Task)Activator.CreateInstance(type);
+				task.Project = project;
+				foreach (var property in type.GetProperties())
+				{
+					var attribute = property.GetCustomAttribute<TaskAttributeAttribute>();
+					if (attribute == null) continue;
+					if (values.TryGetValue(attribute.Name, out var value)) property.SetValue(task, value);
+					else if (attribute.Required) throw new BuildException(String.Format("'{0}' is a required attribute of <{1}>.", attribute.Name, args[i]));
+				}
+				task.Execute();
+			}
 		}
 		catch (BuildException e)
 		{

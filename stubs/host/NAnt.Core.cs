@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using NAnt.Core.Events;
+using NAnt.Core.Types;
 
 namespace NAnt.Core
 {
@@ -15,23 +16,11 @@ namespace NAnt.Core
 		public BuildException(string message, StackTraceType stackTrace = StackTraceType.ShowFullIfVerbose) : base(message) { }
 	}
 
-	public class PropertyDictionary : Dictionary<string, string>
+	public class FileSet
 	{
-		public new string this[string name]
-		{
-			get { return TryGetValue(name, out var value) ? value : null; }
-			set { base[name] = value; }
-		}
+		public List<string> Includes { get; } = new List<string>();
 
-		public string GetPropertyOrDefault(string name, string defaultValue)
-		{
-			return this[name] ?? defaultValue;
-		}
-
-		public bool GetBooleanPropertyOrDefault(string name, bool defaultValue)
-		{
-			return this[name] == null ? defaultValue : bool.Parse(this[name]);
-		}
+		public void Include(string pattern) { Includes.Add(pattern); }
 	}
 
 	public class Project
@@ -81,11 +70,23 @@ namespace NAnt.Core.Tasks
 
 namespace NAnt.Core.Types
 {
-	public class FileSet
+	public class PropertyDictionary : Dictionary<string, string>
 	{
-		public List<string> Includes { get; } = new List<string>();
+		public new string this[string name]
+		{
+			get { return TryGetValue(name, out var value) ? value : null; }
+			set { base[name] = value; }
+		}
 
-		public void Include(string pattern) { Includes.Add(pattern); }
+		public string GetPropertyOrDefault(string name, string defaultValue)
+		{
+			return this[name] ?? defaultValue;
+		}
+
+		public bool GetBooleanPropertyOrDefault(string name, bool defaultValue)
+		{
+			return this[name] == null ? defaultValue : bool.Parse(this[name]);
+		}
 	}
 }
 
