@@ -40,7 +40,8 @@ public static class Host
 		{
 			var type = sPlugins.SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.GetCustomAttribute<TaskNameAttribute>()?.Name == args[i])
 				?? throw new BuildException(String.Format("Unknown task '{0}'.", args[i]));
-			if (Activator.CreateInstance(type) is IMCPPVisualStudioExtension extension)
+			var plugin = Activator.CreateInstance(type);
+			if (plugin is IMCPPVisualStudioExtension extension)
 			{
 				// As the package's own setup does: the template shipped beside zennevik.dll, unless a -D: names another.
 				project.Properties["__zennevik.UnixVgdbVsExtension.data"] ??= Path.Combine(Path.GetDirectoryName(type.Assembly.Location), "UnixVgdbSettings.cshtml");
@@ -56,7 +57,7 @@ public static class Host
 			}
 			else
 			{
-				var task = (Task)Activator.CreateInstance(type);
+				var task = (Task)plugin;
 				task.Project = project;
 				foreach (var property in type.GetProperties())
 				{
