@@ -28,7 +28,7 @@ public class VgdbExtensionTests : IDisposable
 		Assert.Contains("<BuildArguments>-C " + _dir + "/obj -f core.nant.mak all</BuildArguments>", settings);
 		Assert.Contains("<CleanArguments>-f " + _dir + "/obj/core.nant.mak clean</CleanArguments>", settings);
 		Assert.Contains("<MainTargetPath>" + _dir + "/bin/core.elf</MainTargetPath>", settings);
-		Assert.Contains("<DeploymentTargetPath>/Tmp</DeploymentTargetPath>", settings);
+		Assert.Contains("<DeploymentTargetPath>/tmp</DeploymentTargetPath>", settings);
 	}
 
 	[Theory]

@@ -56,9 +56,9 @@ namespace DRASANEX.Zennevik
         {
             get
             {
-                // Falls back to "/Tmp" when no deployment path is configured; the other remote and
+                // Falls back to "/tmp" when no deployment path is configured; the other remote and
                 // toolchain settings fall back to an empty string.
-                return Module.Package.Project.Properties.GetPropertyOrDefault( "unix-vgdb-deploymentpath", "/Tmp" );
+                return Module.Package.Project.Properties.GetPropertyOrDefault( "unix-vgdb-deploymentpath", "/tmp" );
             }
         }
         public string ToolPath
