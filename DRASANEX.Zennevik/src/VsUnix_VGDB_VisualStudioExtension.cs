@@ -209,16 +209,16 @@ namespace DRASANEX.Zennevik
             // Get the Visual Studio .vgdbsettings filename.                        
             using ( var writer = new MakeWriter( false ) )
             {
-                string vsSlnFilename = Path.GetFileNameWithoutExtension( Generator.Interface.ProjectFileName );
+                string vsProjectFilename = Path.GetFileNameWithoutExtension( Generator.Interface.ProjectFileName );
                 string vsConfigName = Generator.GetVSProjTargetConfiguration( Module.Configuration );
-                // One settings file per solution and configuration, e.g. project file
+                // One settings file per project and configuration, e.g. project file
                 // "Game.vcxproj" with configuration "Debug|x64" mapped to "Debug" gives
                 // "Game-Debug.vgdbsettings".
-                string filename = string.Format( "{0}-{1}.vgdbsettings", vsSlnFilename, vsConfigName );
+                string filename = string.Format( "{0}-{1}.vgdbsettings", vsProjectFilename, vsConfigName );
                 writer.FileName = Path.Combine( Generator.Interface.OutputDir.Path, filename );
                 // Subscribed before any write so that the flush of the cached writer reports
                 // whether the file on disk was updated.
-                writer.CacheFlushed += OnVdbgSettingsFileUpdate;
+                writer.CacheFlushed += OnVgdbSettingsFileUpdate;
 
                 AssemblyLoader.AssemblyCacheInfo assemblyCacheInfo;
                 // When zennevik.dll is not in the assembly cache no content is written, only a
@@ -242,7 +242,7 @@ namespace DRASANEX.Zennevik
         /// <summary>
         /// Used for logging purposes.
         /// </summary>
-        void OnVdbgSettingsFileUpdate( object sender, CachedWriterEventArgs e )
+        void OnVgdbSettingsFileUpdate( object sender, CachedWriterEventArgs e )
         {
             // Guards against a flush event raised without arguments, in which case nothing is
             // logged.
